@@ -1,6 +1,6 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using Filelib;
+using FileLib;
 using MathLib;
 
 namespace ScreenLib

@@ -229,10 +229,10 @@ namespace ScreenLib
 			imposterVertices[3].v.X = .5f;
 			imposterVertices[3].v.Y = -.5f;
 			imposterVertices[3].v.Z = 0;
-			// Atlas column and row of the view; index 6 gives column 2, row 1, so u 0.5 and v 0.25
-			// with optDim 4.
-			float textCoordX = (float)(angleIndex%4)/(float)optDim;
-			float textCoordY = (float)(angleIndex/4)/(float)optDim;
+			// Atlas column and row of the view, optDim tiles to a row; index 6 gives column 2, row 1,
+			// so u 0.5 and v 0.25 with optDim 4.
+			float textCoordX = (float)(angleIndex%optDim)/(float)optDim;
+			float textCoordY = (float)(angleIndex/optDim)/(float)optDim;
 			imposterVertices[0].tu = textCoordX;
 			imposterVertices[0].tv = textCoordY;
 			imposterVertices[1].tu = textCoordX+((1f)/(float)optDim);
@@ -294,8 +294,8 @@ namespace ScreenLib
 			imposterVertices[3].v.X = .5f;
 			imposterVertices[3].v.Y = -.5f;
 			imposterVertices[3].v.Z = 0;
-			float textCoordX = (float)(angleIndex%4)/(float)optDim;
-			float textCoordY = (float)(angleIndex/4)/(float)optDim;
+			float textCoordX = (float)(angleIndex%optDim)/(float)optDim;
+			float textCoordY = (float)(angleIndex/optDim)/(float)optDim;
 			imposterVertices[0].tu = textCoordX;
 			imposterVertices[0].tv = textCoordY;
 			imposterVertices[1].tu = textCoordX+((1f)/(float)optDim);
@@ -385,6 +385,12 @@ namespace ScreenLib
 		private ScreenManager screen;
 		private Color lightColor;
 		private Vector3 lightDirection;
+
+		public ImposterManager(ScreenManager screen)
+		{
+			this.screen = screen;
+			hash = new Hashtable();
+		}
 
 		/// <summary>
 		/// Lighting is set before construction because the constructor renders every view.

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.IO;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
+using FileLib;
 
 namespace ScreenLib
 {
@@ -59,6 +61,33 @@ namespace ScreenLib
         public ArrayList BoneList;//pointer to our children
         public ArrayList PositionKeys;//we can optimize this by chopping the structure how we do with the Mesh structure
         /// <summary>
+        /// Reads one bone as the .s4d file holds it: a cf_bone (location, yaw, pitch, roll and the
+        /// key count), then the bone's name and its parent's name, each a 256-byte field that ends
+        /// at the first zero byte (a root bone's parent name is empty), then cf_bone.PositionKeys
+        /// cf_bone_position_key records.
+        /// </summary>
+        public Bone(Stream str)
+        {
+            BoneList=new ArrayList();
+            PositionKeys=new ArrayList();
+            S4DFileTypes.cf_bone bone=(S4DFileTypes.cf_bone)FileSerializer.ReadStruct(str,typeof(S4DFileTypes.cf_bone));
+            Location=new Vector3(bone.x,bone.y,bone.z);
+            Yaw=bone.Yaw;Pitch=bone.Pitch;Roll=bone.Roll;
+            Name=ReadName(str);
+            ParentName=ReadName(str);
+            foreach(S4DFileTypes.cf_bone_position_key pk in FileSerializer.ReadStruct(str,typeof(S4DFileTypes.cf_bone_position_key),bone.PositionKeys))
+                AddKeyframe(pk);
+        }
+        static String ReadName(Stream str)
+        {
+            byte[] buf=new byte[256];
+            str.Read(buf,0,256);
+            String name="";
+            for(int i=0;i<256 && buf[i]!=0;i++)
+                name+=(char)buf[i];
+            return name;
+        }
+        /// <summary>
         /// Call this only after every bone is in boneList; BoneList must already be non-null. A
         /// missing parent name leaves Parent null.
         /// </summary>
@@ -83,14 +112,15 @@ namespace ScreenLib
         public void UpdateMatrixCache(Matrix currentTransform, int frame)
         {
             //If this frame exceeds how many keys, find the 'default' location
-            if (frame>=PositionKeys.Count)
-                frame=PositionKeys.Count-1;
+            int key=frame;
+            if (key>=PositionKeys.Count)
+                key=PositionKeys.Count-1;
 
             Matrix keyframeTransform=Matrix.Identity;
 
-            if (frame>=0)
+            if (key>=0)
             {
-                PositionKey pk=(PositionKey)PositionKeys[frame];
+                PositionKey pk=(PositionKey)PositionKeys[key];
                 keyframeTransform = Matrix.RotationYawPitchRoll(pk.Yaw,pk.Pitch,pk.Roll) *
                                 Matrix.Translation(pk.X,pk.Y,pk.Z); 
             }

@@ -4,7 +4,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
 using MathLib;
-using Filelib;
+using FileLib;
 using S3DFileTypes;
 
 namespace ScreenLib

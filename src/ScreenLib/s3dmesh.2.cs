@@ -69,11 +69,10 @@ namespace ScreenLib
 				}
 			}
 
-			// The divisor is header.MeshCount, not meshGroup.Count, so skipped empty meshes still
-			// count; with two meshes of which one is empty, the center comes out at half of the
-			// single group's center. A MeshCount of zero divides by zero, which gives infinite or
-			// NaN floats rather than an exception.
-			center *= 1.0f/header.MeshCount;
+			// The divisor is the number of groups kept, so skipped empty meshes do not pull the
+			// center toward the origin. With no groups kept this divides by zero, which gives NaN
+			// floats rather than an exception.
+			center *= 1.0f/meshGroup.Count;
             
 			for(int materialIndex = 0; materialIndex < header.MaterialCount; materialIndex++)
 			{

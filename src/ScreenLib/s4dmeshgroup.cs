@@ -39,8 +39,8 @@ namespace ScreenLib
 		}
 
 		/// <summary>
-		/// Always returns false: the result of TriangleInFrustrum is discarded and the triangles
-		/// are not transformed.
+		/// Triangles are checked only after the sphere passes; the first triangle found inside
+		/// returns true.
 		/// </summary>
 		public bool AccurateVisibleCheck(Matrix transform, Frustrum f)
 		{
@@ -53,7 +53,11 @@ namespace ScreenLib
 				foreach(S4DTriangle t in collisionTriangles)
 				{
 					Vector3[] points = { t.v0, t.v1, t.v2 };
-					f.TriangleInFrustrum(points);
+					points[0].TransformCoordinate(transform);
+					points[1].TransformCoordinate(transform);
+					points[2].TransformCoordinate(transform);
+					if(f.TriangleInFrustrum(points))
+						return true;
 				}
 			}
 
@@ -61,8 +65,8 @@ namespace ScreenLib
 		}
         
 		/// <summary>
-		/// Copies the base vertices into the work buffer and uploads them to DynamicVB. The bone is
-		/// looked up, but no bone transform is applied to the vertices.
+		/// Moves each base vertex by its bone's cachedMatrix into the work buffer and uploads them to
+		/// DynamicVB.
 		/// </summary>
 		public void UpdateAnimation(S4DMesh mesh)
 		{
@@ -71,6 +75,8 @@ namespace ScreenLib
 			{
                 workBuffer[i] = (S4DMeshVertex)baseVertices[i];
 				Bone b = (Bone)mesh.BoneList[baseVertices[i].boneIndex];
+				workBuffer[i].v = Vector3.TransformCoordinate(baseVertices[i].v, b.cachedMatrix);
+				workBuffer[i].normal = Vector3.TransformNormal(baseVertices[i].n, b.cachedMatrix);
 			}
             
 			//update the vertex buffer from the work buffer
