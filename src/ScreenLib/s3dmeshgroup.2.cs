@@ -13,6 +13,12 @@ namespace ScreenLib
 		/// </summary>
 		public S3DMeshGroup(ScreenManager screen, object[] vertexList, object[] normalList, object[] triangleList)
 		{
+			Vector3[] positions = new Vector3[vertexList.Length];
+			for(int i=0; i<positions.Length; i++)
+			{
+				cf_vertex cv = (cf_vertex)vertexList[i];
+				positions[i] = new Vector3(cv.x, cv.y, cv.z);
+			}
 			S3DMeshVertex[] vertices = new S3DMeshVertex[triangleList.Length * 3];
 			int[] indices = new int[vertices.Length];
 			collisionTriangles = new S3DTriangle[triangleList.Length];
@@ -26,7 +32,7 @@ namespace ScreenLib
 					int k = i * 3 + c;
 					cf_vertex cv = (cf_vertex)vertexList[corners[c]];
 					cf_normal cn = (cf_normal)normalList[normals[c]];
-					vertices[k].v = new Vector3(cv.x, cv.y, cv.z);
+					vertices[k].v = positions[corners[c]];
 					vertices[k].normal = new Vector3(cn.x, cn.y, cn.z);
 					vertices[k].tu = cv.u;
 					vertices[k].tv = cv.v;
@@ -39,20 +45,28 @@ namespace ScreenLib
 			IB = new ScreenIndexBuffer(screen, indices.Length, true);
 			IB.Fill(indices);
 
-			// The sphere is centred on the box and reaches the farthest vertex.
 			box = new BoundingBox();
-			foreach(cf_vertex cv in vertexList)
-				box.AddPoint(new Vector3(cv.x, cv.y, cv.z));
+			boundMesh = BoundingSphere(screen, positions, box, out center, out radius);
+		}
+
+		/// <summary>
+		/// Grows box to hold the points; the sphere is centred on the box and reaches the farthest
+		/// point. The skinned mesh groups share it.
+		/// </summary>
+		internal static Mesh BoundingSphere(ScreenManager screen, Vector3[] points, BoundingBox box, out Vector3 center, out float radius)
+		{
+			foreach(Vector3 p in points)
+				box.AddPoint(p);
 			center = box.GetCenter();
 			radius = 0;
-			foreach(cf_vertex cv in vertexList)
+			foreach(Vector3 p in points)
 			{
-				float distance = (new Vector3(cv.x, cv.y, cv.z) - center).Length();
+				float distance = (p - center).Length();
 				if(distance > radius)
 					radius = distance;
 			}
 			GraphicsStream gs;
-			boundMesh = Mesh.Sphere(screen.device, radius, 12, 12, out gs);
+			return Mesh.Sphere(screen.device, radius, 12, 12, out gs);
 		}
 	}
 }

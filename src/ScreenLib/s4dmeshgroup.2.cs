@@ -13,6 +13,12 @@ namespace ScreenLib
 		/// </summary>
 		public S4DMeshGroup(ScreenManager screen, object[] vertexList, object[] normalList, object[] triangleList)
 		{
+			Vector3[] positions = new Vector3[vertexList.Length];
+			for(int i=0; i<positions.Length; i++)
+			{
+				cf_vertex cv = (cf_vertex)vertexList[i];
+				positions[i] = new Vector3(cv.x, cv.y, cv.z);
+			}
 			baseVertices = new SkinnedVertex[triangleList.Length * 3];
 			workBuffer = new S4DMeshVertex[baseVertices.Length];
 			int[] indices = new int[baseVertices.Length];
@@ -27,7 +33,7 @@ namespace ScreenLib
 					int k = i * 3 + c;
 					cf_vertex cv = (cf_vertex)vertexList[corners[c]];
 					cf_normal cn = (cf_normal)normalList[normals[c]];
-					baseVertices[k].v = new Vector3(cv.x, cv.y, cv.z);
+					baseVertices[k].v = positions[corners[c]];
 					baseVertices[k].n = new Vector3(cn.x, cn.y, cn.z);
 					baseVertices[k].tu = cv.u;
 					baseVertices[k].tv = cv.v;
@@ -44,19 +50,7 @@ namespace ScreenLib
 			IB = new ScreenIndexBuffer(screen, indices.Length, true);
 			IB.Fill(indices);
 
-			BoundingBox box = new BoundingBox();
-			foreach(cf_vertex cv in vertexList)
-				box.AddPoint(new Vector3(cv.x, cv.y, cv.z));
-			center = box.GetCenter();
-			radius = 0;
-			foreach(cf_vertex cv in vertexList)
-			{
-				float distance = (new Vector3(cv.x, cv.y, cv.z) - center).Length();
-				if(distance > radius)
-					radius = distance;
-			}
-			GraphicsStream gs;
-			boundMesh = Mesh.Sphere(screen.device, radius, 12, 12, out gs);
+			boundMesh = S3DMeshGroup.BoundingSphere(screen, positions, new BoundingBox(), out center, out radius);
 		}
 	}
 }
