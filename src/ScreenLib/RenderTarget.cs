@@ -55,8 +55,8 @@ namespace ScreenLib
 			int h = renderSurface.Description.Height;
 			Texture dest = managedTex.DXT;
 			// Arrays are indexed [row, column].
-			uint[,]  destData = (uint[,])dest.LockRectangle(typeof(uint),0,0, new int[2]{w,h});
-			uint[,]  srcData = (uint[,])renderSurface.LockRectangle(typeof(uint),0,new int[2]{w,h});
+			uint[,]  destData = (uint[,])dest.LockRectangle(typeof(uint),0,0, new int[2]{h,w});
+			uint[,]  srcData = (uint[,])renderSurface.LockRectangle(typeof(uint),0,new int[2]{h,w});
 			int _y = 0;
 			for(int y=0; y< h; y++)
 			{

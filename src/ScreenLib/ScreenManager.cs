@@ -418,7 +418,7 @@ namespace ScreenLib
             // This always uses mip level 0 of the texture as render target 0.
             device.SetRenderTarget(0,t.DXT.GetSurfaceLevel(0));
             if (depthstencil!=null)
-                depthTargetSurface=depthstencil.DXT.GetSurfaceLevel(0);
+                device.DepthStencilSurface=depthstencil.DXT.GetSurfaceLevel(0);
             
         }
 

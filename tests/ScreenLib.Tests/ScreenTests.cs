@@ -112,27 +112,32 @@ namespace ScreenLib.Tests
 		public void RenderTargetsHoldWhatWasDrawnIntoThem()
 		{
 			ScreenManager screen = Fixture.Screen();
-			RenderTarget target = new RenderTarget(screen, 4, 4, Format.A8R8G8B8);
+			RenderTarget target = new RenderTarget(screen, 8, 4, Format.A8R8G8B8);
 			Surface backBuffer = screen.device.GetRenderTarget(0);
 			screen.device.SetRenderTarget(0, target.RenderSurface);
 			screen.Clear(Color.Red);
-			uint[,] pixels = (uint[,])target.MakeManagedTexture().DXT.LockRectangle(typeof(uint), 0, 0, new int[] { 4, 4 });
-			Assert.Equal((uint)Color.Red.ToArgb(), pixels[3, 2]);
+			uint[,] pixels = (uint[,])target.MakeManagedTexture().DXT.LockRectangle(typeof(uint), 0, 0, new int[] { 4, 8 });
+			Assert.Equal((uint)Color.Red.ToArgb(), pixels[3, 7]);
 
-			uint[,] source = (uint[,])target.RenderSurface.LockRectangle(typeof(uint), 0, new int[] { 4, 4 });
-			source[0, 1] = 7;
+			// rows, then columns
+			uint[,] source = (uint[,])target.RenderSurface.LockRectangle(typeof(uint), 0, new int[] { 4, 8 });
+			source[0, 6] = 7;
 			target.RenderSurface.UnlockRectangle();
-			ScreenTexture mirrored = new ScreenTexture(screen, 4, 4, Format.A8R8G8B8, false);
+			ScreenTexture mirrored = new ScreenTexture(screen, 8, 4, Format.A8R8G8B8, false);
 			target.WriteManagedTexture(mirrored, true);
-			pixels = (uint[,])mirrored.DXT.LockRectangle(typeof(uint), 0, 0, new int[] { 4, 4 });
-			Assert.Equal(7u, pixels[3, 1]);
-			Assert.Equal((uint)Color.Red.ToArgb(), pixels[0, 1]);
+			pixels = (uint[,])mirrored.DXT.LockRectangle(typeof(uint), 0, 0, new int[] { 4, 8 });
+			Assert.Equal(7u, pixels[3, 6]);
+			Assert.Equal((uint)Color.Red.ToArgb(), pixels[0, 6]);
 
 			screen.device.SetRenderTarget(0, backBuffer);
+			Surface depth = screen.device.DepthStencilSurface;
+			ScreenTexture depthTexture = new ScreenTexture(screen, 8, 4, Format.A8R8G8B8, false);
 			screen.SaveRenderTarget();
-			screen.LoadRenderTarget(mirrored);
-			Assert.Equal(4, screen.Width);
+			screen.LoadRenderTarget(mirrored, depthTexture);
+			Assert.Equal(8, screen.Width);
+			Assert.Same(depthTexture.DXT.GetSurfaceLevel(0), screen.device.DepthStencilSurface);
 			screen.RestoreRenderTarget();
+			Assert.Same(depth, screen.device.DepthStencilSurface);
 			Assert.Same(backBuffer, screen.device.GetRenderTarget(0));
 		}
 
