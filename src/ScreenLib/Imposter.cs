@@ -135,8 +135,8 @@ namespace ScreenLib
 			screenRef.PopProjection();
 
 			// The atlas is optDim by optDim tiles, e.g. 16 views at 128 px give 4 by 4 tiles in
-			// 512 px. Only optDim squared views are copied in.
-			optDim = (int)Math.Sqrt(textureList.Length);
+			// 512 px; 8 views give 3 by 3 tiles, the last one left empty.
+			optDim = (int)Math.Ceiling(Math.Sqrt(textureList.Length));
 			optSize = (int)(optDim * texSize);
 			optimizedTexture = new ScreenTexture(screenRef, optSize,optSize, Format.A8R8G8B8 ,true);
 			screenRef.SaveRenderTarget();
@@ -145,7 +145,7 @@ namespace ScreenLib
 			screenRef.device.RenderState.ZBufferEnable = false;
 			screenRef.device.Clear(ClearFlags.Target, 0, 1, 0);
 			for(int y=0;y<optDim;y++)
-				for(int x=0;x<optDim;x++)
+				for(int x=0;x<optDim && x+y*optDim<textureList.Length;x++)
 					screenRef.DrawSprite(x*texSize,y*texSize,textureList[x+y*optDim]);
 			screenRef.device.RenderState.ZBufferEnable = true;
 			screenRef.RestoreRenderTarget();
@@ -278,7 +278,7 @@ namespace ScreenLib
 				angleIndex -= textureList.Length;
 			screenRef.device.SetTexture(0, optimizedTexture.DXT);
 			Matrix scale = Matrix.Scaling(worldHeight, worldHeight, 1);
-			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(relang), 0, 0);
+			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(targetang), 0, 0);
 			Matrix rTrans = Matrix.Translation(location.X,location.Y,location.Z);
 			Matrix imposterTransform = scale * rot * rTrans;
 			ImposterVertex[] imposterVertices = new ImposterVertex[4];
@@ -333,7 +333,7 @@ namespace ScreenLib
 				angleIndex -= textureList.Length;
 			screenRef.device.SetTexture(0, textureList[angleIndex].DXT);
 			Matrix scale = Matrix.Scaling(worldHeight, worldHeight, 1);
-			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(relang), 0, 0);
+			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(targetang), 0, 0);
 			Matrix rTrans = Matrix.Translation(location.X,location.Y,location.Z);
 			Matrix imposterTransform = scale * rot * rTrans;
 			ImposterVertex[] imposterVertices = new ImposterVertex[4];

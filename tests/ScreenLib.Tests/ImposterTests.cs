@@ -50,16 +50,17 @@ namespace ScreenLib.Tests
 		}
 
 		[Fact]
-		public void FourViewsStayInsideTheirAtlas()
+		public void EightViewsStayInsideTheirAtlas()
 		{
-			Imposter imposter = new Imposter(screen, Mesh(), 90, 64);
-			foreach(Vector3 location in new[] { new Vector3(0, 0, 10), new Vector3(10, 0, 0), new Vector3(0, 0, -10), new Vector3(-10, 0, 0) })
-				imposter.WriteVertices(camera, location, 0);
+			Imposter imposter = new Imposter(screen, Mesh(), 45, 32);
+			for(int i=0; i<8; i++)
+				imposter.WriteVertices(camera, new Vector3(10 * (float)Math.Sin(i * Math.PI / 4), 0, 10 * (float)Math.Cos(i * Math.PI / 4)), 0);
 			imposter.DrawCached();
 			ImposterVertex[] v = Drawn();
-			for(int i=0; i<24; i++)
+			for(int i=0; i<48; i++)
 				Assert.True(v[i].tu <= 1 && v[i].tv <= 1, "vertex " + i);
-			Assert.Equal(new[] { 0f, 0.5f }, new[] { v[6 * 2].tu, v[6 * 2].tv });
+			// view 7 of 8 sits in column 1, row 2 of 3 by 3
+			Assert.Equal(new[] { 1f / 3, 2f / 3 }, new[] { v[6 * 1].tu, v[6 * 1].tv });
 		}
 
 		[Fact]
