@@ -15,8 +15,9 @@ namespace ScreenLib
 		public float					Roll;
 		public float					Zoom;
 		/// <summary>
-		/// Returns the inverse of rotation then translation. Rotation is rebuilt from Yaw, Pitch
-		/// and Roll on every call, overwriting any value assigned to it directly.
+		/// Returns the inverse of the zoom (Zoom units back along the camera's own Z), rotation,
+		/// then translation. Rotation is rebuilt from Yaw, Pitch and Roll on every call,
+		/// overwriting any value assigned to it directly.
 		/// </summary>
 		public Matrix GetCameraMatrix()
 		{
@@ -30,7 +31,7 @@ namespace ScreenLib
 			trans.Translate(Position.X, Position.Y, Position.Z);
 			rotate.RotateQuaternion(Rotation);
 
-			final = rotate * trans;
+			final = zoom * rotate * trans;
 			final.Invert();
 
 			return final;

@@ -95,7 +95,7 @@ namespace ScreenLib
 			// texture.
 			float FullHeight = this.sourceMesh.Box.max.Y - this.sourceMesh.Box.min.Y;
 			worldHeight = FullHeight;
-			offsetY		= this.sourceMesh.Box.min.Y;
+			offsetY		= this.sourceMesh.Box.GetCenter().Y;
 			Matrix screenMatrix		= Matrix.OrthoLH(FullHeight,FullHeight,1,1000);
 			screenRef.PushProjection();
 			screenRef.LoadProjectionMatrix(screenMatrix);
@@ -133,6 +133,7 @@ namespace ScreenLib
 			
 			}
 			screenRef.PopProjection();
+			sb.Dispose();
 
 			// The atlas is optDim by optDim tiles, e.g. 16 views at 128 px give 4 by 4 tiles in
 			// 512 px; 8 views give 3 by 3 tiles, the last one left empty.
@@ -211,7 +212,8 @@ namespace ScreenLib
 				angleIndex -= textureList.Length;
 			screenRef.device.SetTexture(0, optimizedTexture.DXT);
 			// The unit quad is scaled to worldHeight on both axes to match the square views,
-			// turned toward the camera and moved to location, raised by the mesh's minimum Y.
+			// turned toward the camera and moved to location, raised by the centre Y of the mesh's box,
+			// on which every view is centred.
 			Matrix scale = Matrix.Scaling(worldHeight, worldHeight, 1);
 			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(targetang), 0, 0);
 			Matrix rTrans = Matrix.Translation(location.X,location.Y+offsetY,location.Z);
@@ -279,7 +281,7 @@ namespace ScreenLib
 			screenRef.device.SetTexture(0, optimizedTexture.DXT);
 			Matrix scale = Matrix.Scaling(worldHeight, worldHeight, 1);
 			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(targetang), 0, 0);
-			Matrix rTrans = Matrix.Translation(location.X,location.Y,location.Z);
+			Matrix rTrans = Matrix.Translation(location.X,location.Y+offsetY,location.Z);
 			Matrix imposterTransform = scale * rot * rTrans;
 			ImposterVertex[] imposterVertices = new ImposterVertex[4];
 			imposterVertices[0].v.X = -.5f;
@@ -334,7 +336,7 @@ namespace ScreenLib
 			screenRef.device.SetTexture(0, textureList[angleIndex].DXT);
 			Matrix scale = Matrix.Scaling(worldHeight, worldHeight, 1);
 			Matrix rot = Matrix.RotationYawPitchRoll(Etc.DegreeToRadian(targetang), 0, 0);
-			Matrix rTrans = Matrix.Translation(location.X,location.Y,location.Z);
+			Matrix rTrans = Matrix.Translation(location.X,location.Y+offsetY,location.Z);
 			Matrix imposterTransform = scale * rot * rTrans;
 			ImposterVertex[] imposterVertices = new ImposterVertex[4];
 			imposterVertices[0].v.X = -.5f;

@@ -47,8 +47,8 @@ namespace ScreenLib
 		public void	WriteManagedTexture(ScreenTexture managedTex, bool mirrorY)
 		{
 			// check size of destination texture
-			if(renderSurface.Description.Width != managedTex.DXT.GetSurfaceLevel(0).Description.Width ||
-				renderSurface.Description.Height != managedTex.DXT.GetSurfaceLevel(0).Description.Height)
+			if(renderSurface.Description.Width != managedTex.Width ||
+				renderSurface.Description.Height != managedTex.Height)
 				throw new Exception("Texture resolutions do not match");
 			// copy texture
 			int w = renderSurface.Description.Width;

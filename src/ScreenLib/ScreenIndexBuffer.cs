@@ -55,8 +55,14 @@ namespace ScreenLib
 			try
 			{
 				GraphicsStream BufferStream = IB.Lock(0, 0, 0);
-				BufferStream.Write(array);
-				IB.Unlock();
+				try
+				{
+					BufferStream.Write(array);
+				}
+				finally
+				{
+					IB.Unlock();
+				}
 			}
 			catch
 			{

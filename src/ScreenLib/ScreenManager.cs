@@ -320,6 +320,7 @@ namespace ScreenLib
             // Popping with no pushes left throws InvalidOperationException from the Stack; the
             // constructor's push is the one base entry.
             lab.Apply();
+            lab.Dispose();
         }
 
 

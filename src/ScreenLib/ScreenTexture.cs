@@ -101,6 +101,8 @@ namespace ScreenLib
             try
             {
                 DXT=Microsoft.DirectX.Direct3D.TextureLoader.FromFile(Screen.device, filename);
+                _screen=Screen;
+                _format=DXT.GetLevelDescription(0).Format;
                 Screen.device.Disposing+=new EventHandler(DeleteDeviceObjects);
                 name=filename;
                 _width=Width;

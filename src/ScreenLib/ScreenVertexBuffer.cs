@@ -48,11 +48,10 @@ namespace ScreenLib
         {
             try{
                 // Lock(0,0) locks the whole buffer; Discard is meant for dynamic buffers. An array
-                // larger than the buffer fails the write, and the catch then leaves the buffer
-                // locked.
+                // larger than the buffer fails the write, and the buffer is unlocked all the same.
                 Microsoft.DirectX.GraphicsStream gs= VB.Lock(0,0,LockFlags.Discard );
-                gs.Write(array);
-                VB.Unlock();
+                try{gs.Write(array);}
+                finally{VB.Unlock();}
 
             }
             catch

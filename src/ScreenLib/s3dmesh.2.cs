@@ -42,7 +42,10 @@ namespace ScreenLib
 
 			//correct header?
 			if(header.ID != 0x31443353)
+			{
+				str.Close();
 				throw new FileLoadException("Bad file type ID", filename);
+			}
             
 			//creating the meshlist
 			meshGroup = new ArrayList();
@@ -70,9 +73,9 @@ namespace ScreenLib
 			}
 
 			// The divisor is the number of groups kept, so skipped empty meshes do not pull the
-			// center toward the origin. With no groups kept this divides by zero, which gives NaN
-			// floats rather than an exception.
-			center *= 1.0f/meshGroup.Count;
+			// center toward the origin. With no groups kept the center stays at the origin.
+			if(meshGroup.Count>0)
+				center *= 1.0f/meshGroup.Count;
             
 			for(int materialIndex = 0; materialIndex < header.MaterialCount; materialIndex++)
 			{

@@ -105,7 +105,10 @@ namespace ScreenLib
 
 			//correct header?
 			if(header.ID != 0x31443453)
+			{
+				str.Close();
 				throw new FileLoadException("Bad file type ID", filename);
+			}
             
 			//creating the meshlist
 			meshGroup = new S4DMeshGroup[header.MeshCount];

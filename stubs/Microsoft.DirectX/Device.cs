@@ -127,6 +127,7 @@ namespace Microsoft.DirectX.Direct3D
 			for(int i=0; i<states.Length; i++)
 				states[i].values = (Hashtable)saved[i].Clone();
 		}
+		public void Dispose() {}
 	}
 
 	public class Device : IDisposable

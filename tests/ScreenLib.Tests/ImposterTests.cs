@@ -36,16 +36,17 @@ namespace ScreenLib.Tests
 			imposter.WriteVertices(camera, new Vector3(0, 0, 10), 0);
 			screen.IM.DrawAll(screen);
 			ImposterVertex[] v = Drawn();
-			Fixture.Near(new Vector3(-1, 1, 10), v[0].v);
-			Fixture.Near(new Vector3(1, -1, 10), v[5].v);
+			// the mesh spans y 0 to 2, and so does its quad
+			Fixture.Near(new Vector3(-1, 2, 10), v[0].v);
+			Fixture.Near(new Vector3(1, 0, 10), v[5].v);
 			Assert.Equal(new[] { 0f, 0f, 0.25f, 0.25f }, new[] { v[0].tu, v[0].tv, v[5].tu, v[5].tv });
 
 			// the batch was emptied: the next quad takes its place; view 12 of 16 sits in column 0, row 3
 			imposter.WriteVertices(camera, new Vector3(10, 0, 0), 0);
 			screen.IM.DrawAll(screen);
 			v = Drawn();
-			Fixture.Near(new Vector3(10, 1, 1), v[0].v);
-			Fixture.Near(new Vector3(10, -1, -1), v[5].v);
+			Fixture.Near(new Vector3(10, 2, 1), v[0].v);
+			Fixture.Near(new Vector3(10, 0, -1), v[5].v);
 			Assert.Equal(new[] { 0f, 0.75f, 0.25f, 1f }, new[] { v[0].tu, v[0].tv, v[5].tu, v[5].tv });
 		}
 

@@ -150,6 +150,7 @@ namespace ScreenLib.Tests
 			Assert.Same(texture, screen.TM.ReserveSpace(path));
 			Assert.Equal(4, texture.Width);
 			Assert.Equal(2, texture.Height);
+			Assert.Equal(4, texture.MakeManagedTexture().Width);
 			Assert.Null(screen.TM.ReserveSpace(Fixture.PathOf("missing.png")));
 		}
 
