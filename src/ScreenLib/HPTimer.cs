@@ -50,7 +50,7 @@ namespace ScreenLib
 			lastFrameTime	= this.TimeElapsed;
 			// AverageFrameTime is refreshed at most every 0.25 s and takes the latest frame time,
 			// not a mean. avStartTime starts at 0, so the first Stop always refreshes it.
-			if(((double)(stopTime - avStartTime) / (double)frequency) >= .25)
+			if(((double)(stopTime - avStartTime) / frequency) >= .25)
 			{
 				this.averageFrameTime	= lastFrameTime;
 				this.avStartTime		= stopTime;
@@ -89,7 +89,7 @@ namespace ScreenLib
 		{
 			get
 			{
-				return ((double)(this.stopTime - this.startTime) / (double)this.frequency);
+				return ((double)(this.stopTime - this.startTime) / this.frequency);
 			}
 		}
 		// returns time since QPC started
@@ -99,7 +99,7 @@ namespace ScreenLib
 			{
 				long a;
 				QueryPerformanceCounter(out a);
-				return ((double)a / (double)this.frequency);
+				return ((double)a / this.frequency);
 			}
 		}
 	} // end class HPTimer

@@ -99,7 +99,6 @@ namespace ScreenLib
 			Matrix screenMatrix		= Matrix.OrthoLH(FullHeight,FullHeight,1,1000);
 			screenRef.PushProjection();
 			screenRef.LoadProjectionMatrix(screenMatrix);
-			StateBlock   sb = new StateBlock(screenRef.device,StateBlockType.All);
 			float ang = 0;
 
 			for (int renderingStep = 0; renderingStep < texCount; renderingStep++)
@@ -115,9 +114,6 @@ namespace ScreenLib
 				screenRef.device.RenderState.AlphaBlendEnable = false;
 				screenRef.device.RenderState.AlphaTestEnable  = true;
 
-				float minmaxdif		= 1 / FullHeight;
-
-				Matrix textureMatrix	= Matrix.Scaling(minmaxdif*(float)texSize,minmaxdif*(float)texSize,minmaxdif*(float)texSize);
 				// Centres the mesh vertically and puts it 500 units ahead, between the near plane
 				// at 1 and the far plane at 1000.
 				Matrix translation	= Matrix.Translation(0, -this.sourceMesh.Box.GetCenter().Y, 500);
@@ -129,16 +125,15 @@ namespace ScreenLib
 				screenRef.Pop();
 				screenRef.device.EndScene();
 				screenRef.RestoreRenderTarget();
-				ang+=(float)angleIncrement;
+				ang+=angleIncrement;
 			
 			}
 			screenRef.PopProjection();
-			sb.Dispose();
 
 			// The atlas is optDim by optDim tiles, e.g. 16 views at 128 px give 4 by 4 tiles in
 			// 512 px; 8 views give 3 by 3 tiles, the last one left empty.
 			optDim = (int)Math.Ceiling(Math.Sqrt(textureList.Length));
-			optSize = (int)(optDim * texSize);
+			optSize = optDim * texSize;
 			optimizedTexture = new ScreenTexture(screenRef, optSize,optSize, Format.A8R8G8B8 ,true);
 			screenRef.SaveRenderTarget();
 			screenRef.LoadRenderTarget(optimizedTexture,null);
@@ -157,7 +152,6 @@ namespace ScreenLib
 		}
 		public void RestoreDeviceObjects(object sender, EventArgs e)
 		{
-			Microsoft.DirectX.Direct3D.Device device = (Microsoft.DirectX.Direct3D.Device) sender;
 			GenerateTextures();
 
 		}
@@ -207,7 +201,7 @@ namespace ScreenLib
 			// With 16 views of 22.5 degrees: relang 0 gives 16.5, truncated to 16 and wrapped to
 			// 0; relang 90 gives 12.5, so 12. The half-step offset centres each view on its render
 			// angle, and the numerator stays positive, so the index is never negative.
-			int angleIndex = (int)((360 - (relang-(float)angleIncrement*0.5f))/360*textureList.Length);
+			int angleIndex = (int)((360 - (relang-angleIncrement*0.5f))/360*textureList.Length);
 			while(angleIndex >= textureList.Length)
 				angleIndex -= textureList.Length;
 			screenRef.device.SetTexture(0, optimizedTexture.DXT);
@@ -233,16 +227,16 @@ namespace ScreenLib
 			imposterVertices[3].v.Z = 0;
 			// Atlas column and row of the view, optDim tiles to a row; index 6 gives column 2, row 1,
 			// so u 0.5 and v 0.25 with optDim 4.
-			float textCoordX = (float)(angleIndex%optDim)/(float)optDim;
-			float textCoordY = (float)(angleIndex/optDim)/(float)optDim;
+			float textCoordX = (float)(angleIndex%optDim)/optDim;
+			float textCoordY = (float)(angleIndex/optDim)/optDim;
 			imposterVertices[0].tu = textCoordX;
 			imposterVertices[0].tv = textCoordY;
-			imposterVertices[1].tu = textCoordX+((1f)/(float)optDim);
+			imposterVertices[1].tu = textCoordX+1f/optDim;
 			imposterVertices[1].tv = textCoordY;
 			imposterVertices[2].tu = textCoordX;
-			imposterVertices[2].tv = textCoordY+((1f)/(float)optDim);
-			imposterVertices[3].tu = textCoordX+((1f)/(float)optDim);
-			imposterVertices[3].tv = textCoordY+((1f)/(float)optDim);
+			imposterVertices[2].tv = textCoordY+1f/optDim;
+			imposterVertices[3].tu = textCoordX+1f/optDim;
+			imposterVertices[3].tv = textCoordY+1f/optDim;
 			ImposterVertex[] transformedVertices = new ImposterVertex[4];
 			for(int a=0;a<4;a++)
 			{
@@ -296,16 +290,16 @@ namespace ScreenLib
 			imposterVertices[3].v.X = .5f;
 			imposterVertices[3].v.Y = -.5f;
 			imposterVertices[3].v.Z = 0;
-			float textCoordX = (float)(angleIndex%optDim)/(float)optDim;
-			float textCoordY = (float)(angleIndex/optDim)/(float)optDim;
+			float textCoordX = (float)(angleIndex%optDim)/optDim;
+			float textCoordY = (float)(angleIndex/optDim)/optDim;
 			imposterVertices[0].tu = textCoordX;
 			imposterVertices[0].tv = textCoordY;
-			imposterVertices[1].tu = textCoordX+((1f)/(float)optDim);
+			imposterVertices[1].tu = textCoordX+1f/optDim;
 			imposterVertices[1].tv = textCoordY;
 			imposterVertices[2].tu = textCoordX;
-			imposterVertices[2].tv = textCoordY+((1f)/(float)optDim);
-			imposterVertices[3].tu = textCoordX+((1f)/(float)optDim);
-			imposterVertices[3].tv = textCoordY+((1f)/(float)optDim);
+			imposterVertices[2].tv = textCoordY+1f/optDim;
+			imposterVertices[3].tu = textCoordX+1f/optDim;
+			imposterVertices[3].tv = textCoordY+1f/optDim;
 			screenRef.Push();
 			screenRef.LoadMatrix(imposterTransform);
 			screenRef.device.RenderState.CullMode = Cull.None;

@@ -73,7 +73,7 @@ namespace ScreenLib
 			//goto the work buffer
 			for(int i=0; i<baseVertices.Length; i++)
 			{
-                workBuffer[i] = (S4DMeshVertex)baseVertices[i];
+                workBuffer[i] = baseVertices[i];
 				Bone b = (Bone)mesh.BoneList[baseVertices[i].boneIndex];
 				workBuffer[i].v = Vector3.TransformCoordinate(baseVertices[i].v, b.cachedMatrix);
 				workBuffer[i].normal = Vector3.TransformNormal(baseVertices[i].n, b.cachedMatrix);

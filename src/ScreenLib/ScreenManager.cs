@@ -252,7 +252,7 @@ namespace ScreenLib
         {
             // Example: an 800x600 viewport gives an aspect of 1.333; a zero viewport height would
             // divide by zero.
-            Matrix m=Matrix.PerspectiveFovLH(FOV, (float)device.Viewport.Width/(float)device.Viewport.Height , 
+            Matrix m=Matrix.PerspectiveFovLH(FOV, (float)device.Viewport.Width/device.Viewport.Height , 
 													nearClip, farClip);
             // This replaces the top of the projection stack instead of pushing, so the previous
             // projection is lost unless PushProjection was called first.

@@ -124,8 +124,7 @@ namespace ScreenLib
         /// </summary>
         public ScreenTexture MakeManagedTexture()
         {
-            ScreenTexture t=new ScreenTexture(_screen,Width,Height,_format,false);
-            return t;
+            return new ScreenTexture(_screen,Width,Height,_format,false);
         }
 
         public void InvalidateDeviceObjects(object sender, EventArgs e)
