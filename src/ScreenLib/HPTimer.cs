@@ -97,9 +97,9 @@ namespace ScreenLib
 		{
 			get
 			{
-				long a;
-				QueryPerformanceCounter(out a);
-				return ((double)a / this.frequency);
+				long count;
+				QueryPerformanceCounter(out count);
+				return ((double)count / this.frequency);
 			}
 		}
 	} // end class HPTimer

@@ -29,16 +29,16 @@ namespace ScreenLib
 		/// </summary>
 		private S3DMesh ReserveSpace(String filename)
 		{
-			S3DMesh	i = (S3DMesh)this.meshTable[filename];
+			S3DMesh	mesh = (S3DMesh)this.meshTable[filename];
 
-			if(i == null)
+			if(mesh == null)
 			{
-				S3DMesh	_new = new S3DMesh(this.SM, filename);
-				this.meshTable[filename] = _new;
-				return _new;
+				S3DMesh	newMesh = new S3DMesh(this.SM, filename);
+				this.meshTable[filename] = newMesh;
+				return newMesh;
 			}
 			else
-				return i;
+				return mesh;
 		}
 		public   S3DMesh	 FromS3DMeshFile(String filename)
 		{

@@ -57,16 +57,16 @@ namespace ScreenLib
 			// Arrays are indexed [row, column].
 			uint[,]  destData = (uint[,])dest.LockRectangle(typeof(uint),0,0, new int[2]{h,w});
 			uint[,]  srcData = (uint[,])renderSurface.LockRectangle(typeof(uint),0,new int[2]{h,w});
-			int _y = 0;
+			int destY = 0;
 			for(int y=0; y< h; y++)
 			{
 				for(int x=0; x< w; x++)
 				{
 					if(mirrorY)
-						_y = h - 1 - y;
+						destY = h - 1 - y;
 					else
-						_y = y;
-					destData[_y,x] = srcData[y,x];
+						destY = y;
+					destData[destY,x] = srcData[y,x];
 				}
 			}
 			renderSurface.UnlockRectangle();

@@ -89,28 +89,28 @@ namespace ScreenLib
 				string materialTexture = "";
                 
                 
-				for(int i2 = 0; i2 < 256; i2++)
+				for(int i = 0; i < 256; i++)
 				{
-					if(materialTextureBuf[i2]==0)
+					if(materialTextureBuf[i]==0)
 					{
 						break;
 					}
 					// Each byte becomes one char, so only single-byte names come through
 					// unchanged.
-					materialTexture += (char)(materialTextureBuf[i2]);
+					materialTexture += (char)(materialTextureBuf[i]);
 				}
                 
 				// The same buffer is reused for the alpha texture name; the second read always
 				// consumes the next 256 bytes regardless of where the first name ended.
 				str.Read(materialTextureBuf, 0, 256);
 				string materialAlphaTexture = "";
-				for(int i2 = 0; i2 < 256; i2++)
+				for(int i = 0; i < 256; i++)
 				{
-					if(materialTextureBuf[i2]==0)
+					if(materialTextureBuf[i]==0)
 					{
 						break;
 					}
-					materialAlphaTexture += (char)(materialTextureBuf[i2]);
+					materialAlphaTexture += (char)(materialTextureBuf[i]);
 				}
                        
 				materialList[materialIndex] = new S3DMaterial(screen, filename, materialTexture, materialAlphaTexture, material);
@@ -265,10 +265,10 @@ namespace ScreenLib
 				// sphere.
 				if(showBoundingSphere)
 				{
-					Material grayColor = new Material();
-					grayColor.Ambient = Color.FromArgb(0,0,255);
-					grayColor.Diffuse = Color.Blue;
-					screen.device.Material = grayColor;
+					Material blueColor = new Material();
+					blueColor.Ambient = Color.FromArgb(0,0,255);
+					blueColor.Diffuse = Color.Blue;
+					screen.device.Material = blueColor;
 				}
                 
 				((S3DMeshGroup)meshGroup[i]).Draw(screen);

@@ -306,21 +306,21 @@ namespace ScreenLib
 	    //poorly designed right now, 'decompression' of state-blocks might take unecessary time
         public void PushState()
         {
-            StateBlock lab;         
+            StateBlock block;         
             // StateBlockType.All captures every render, texture and sampler state; each push
             // creates a new block that is kept until it is popped.
-            lab=new StateBlock(device,StateBlockType.All);
-            lab.Capture();
-            renderStateStack.Push(lab);
+            block=new StateBlock(device,StateBlockType.All);
+            block.Capture();
+            renderStateStack.Push(block);
         }
         public void PopState()
         {
             //decompress render state
-            StateBlock lab=(StateBlock)renderStateStack.Pop();
+            StateBlock block=(StateBlock)renderStateStack.Pop();
             // Popping with no pushes left throws InvalidOperationException from the Stack; the
             // constructor's push is the one base entry.
-            lab.Apply();
-            lab.Dispose();
+            block.Apply();
+            block.Dispose();
         }
 
 

@@ -30,9 +30,9 @@ namespace ScreenLib
         {
             // The cache key is the file name string exactly, so different paths to one file load
             // it twice.
-            ScreenTexture SMT=(ScreenTexture) TextureHash[filename];
+            ScreenTexture texture=(ScreenTexture) TextureHash[filename];
 
-            if (SMT==null)
+            if (texture==null)
             {
                 ScreenTexture tempTexture=null;
                 try{
@@ -48,7 +48,7 @@ namespace ScreenLib
                 return tempTexture;
             }
             else
-                return SMT;
+                return texture;
         }
 
     }
